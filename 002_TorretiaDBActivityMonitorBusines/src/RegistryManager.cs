@@ -240,7 +240,7 @@ namespace Torretia.DB_ActivityMonitor.Business
 		{
 			String databaseLoginPassword = String.Empty;
 			databaseLoginPassword = GetRegistryValue(_regkey, 
-													 "databaseLoginPassword");			
+													 "DatabaseLoginPassword");			
 			return databaseLoginPassword;
 		}
 		public void SetDatabaseLoginPassword(String databaseLoginPassword)
