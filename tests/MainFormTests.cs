@@ -33,7 +33,11 @@ namespace Torretia.DB_ActivityMonitor.Tests
 			{
 				form.Show();
 				Assert.Equal(typeof(MainForm).Assembly.GetName().Name, form.Text);
-				Assert.Equal(2, Field<ToolBar>(form, "tbarDefault").ImageList.Images.Count);
+				ToolBar toolbar = Field<ToolBar>(form, "tbarDefault");
+				Assert.Equal(2, toolbar.ImageList.Images.Count);
+				// A click on the toolbar takes the focus from the grid, which must not throw.
+				Field<DataGrid>(form, "dGridConnections").Select();
+				toolbar.Select();
 
 				MenuItem top = Field<MenuItem>(form, "menu_View_Top");
 				top.PerformClick();
@@ -66,6 +70,7 @@ namespace Torretia.DB_ActivityMonitor.Tests
 				Field<MenuItem>(form, "menu_View_Refresh").PerformClick();
 				DataRow only = Assert.Single(Grid(form).Rows.Cast<DataRow>());
 				Assert.Equal("monitor", only["loginame"]);
+				Assert.Equal(1, Field<DataGrid>(form, "dGridConnections").VisibleRowCount);
 				Assert.Equal(string.Empty, Field<StatusBarPanel>(form, "sBarPanel01").Text);
 			}
 		}

@@ -56,6 +56,9 @@ namespace Torretia.DB_ActivityMonitor
 		private void MainForm_Load(object sender, System.EventArgs e)
 		{
 			this.Text = string.Format("{0}", Assembly.GetExecutingAssembly().GetName().Name.ToString());
+			// Mono's DataGrid throws when it loses the focus (a click on the toolbar) while it
+			// has no data source, so it starts with an empty one.
+			dGridConnections.DataSource = new DataTable();
 		}
 
 		/// <summary>
@@ -417,6 +420,9 @@ namespace Torretia.DB_ActivityMonitor
 
 				System.Data.DataSet ds = databaseManager.GetDatabaseConnectionInfos(dbId);
 
+				// The factory refills the same table; Mono's DataGrid shows none of its rows when
+				// it is bound again as it is, so the binding is dropped first.
+				dGridConnections.DataSource = null;
 				dGridConnections.DataSource = ds.Tables[0];
 				this.TopMost = menu_View_Top.Checked;
 		
