@@ -147,7 +147,7 @@ namespace SqlServerStub
 		static void Send(Stream stream, byte[] data)
 		{
 			byte packetId = 1;
-			for (int pos = 0; pos < data.Length || pos == 0; pos += PacketSize - 8)
+			for (int pos = 0; ; pos += PacketSize - 8)
 			{
 				int len = Math.Min(PacketSize - 8, data.Length - pos);
 				bool last = pos + len >= data.Length;
