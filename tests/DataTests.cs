@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Data.SqlClient;
 using System.Linq;
 using Torretia.DB_ActivityMonitor.Business;
 using Torretia.DB_ActivityMonitor.Data;
@@ -23,6 +24,8 @@ namespace Torretia.DB_ActivityMonitor.Tests
 		{
 			using (var manager = new DatabaseManager())
 			{
+				// Disposing another manager leaves the shared connection to this one.
+				new DatabaseManager().Dispose();
 				DataRow own = Assert.Single(manager.GetDatabaseConnectionInfos().Tables[0].Rows.Cast<DataRow>());
 				Assert.Equal("sa", own["loginame"]);
 				Assert.Equal("master", own["dbname"]);
@@ -32,10 +35,13 @@ namespace Torretia.DB_ActivityMonitor.Tests
 		}
 
 		[Fact]
-		public void GetBeanArrayPagesAndGivesNullWhenNoRowMatches()
+		public void FactoryPagesJoinsTheTransactionAndGivesNullWhenNoRowMatches()
 		{
-			using (var factory = new DatabaseFactory(ConnectionManager.Current.getConnection(), null, false))
+			using (SqlConnection con = ConnectionManager.Current.createNewConnection())
+			using (SqlTransaction trans = con.BeginTransaction())
+			using (var factory = new DatabaseFactory(con, trans, true))
 			{
+				Assert.NotEmpty(factory.GetDatabaseConnectionInfos(1).Tables[0].Rows);
 				const string sql = "select dbid,name from master.dbo.sysdatabases order by name";
 				DatabaseBean[] page = factory.GetBeanArray(sql, 1, 2);
 				Assert.Equal(new[] { "model", "msdb" }, page.Select(d => d.DatabaseName));

@@ -347,13 +347,12 @@ namespace Torretia.DB_ActivityMonitor
 			this.timerRefresh.Enabled = menu_View_AutoRefresh.Checked;
 			if (this.timerRefresh.Enabled)
 			{
-				// The timer is enabled before this refresh, so the refresh sets timerAKT from the
-				// old timerMAX. The new period only takes effect after the next refresh.
+				// The stored refresh time is in milliseconds and is converted to whole seconds. A
+				// value under 1000 gives 0, and then every tick refreshes. It is read before this
+				// refresh, which sets timerAKT from it.
+				timerMAX = RegistryManager.Current.GetRefreshTime() / 1000;
 				refreshView();
 				timerRefresh.Interval = 1000;
-				// The stored refresh time is in milliseconds and is converted to whole seconds. A
-				// value under 1000 gives 0, and then every tick refreshes.
-				timerMAX = RegistryManager.Current.GetRefreshTime() / 1000;
 			}
 			else
 				sBarPanel01.Text = "Autorefresh disabled";

@@ -12,11 +12,15 @@ namespace Torretia.DB_ActivityMonitor.Business
 		// Data layer factories
 		private DatabaseFactory _databaseFactory = null;
 		private DataSet _ds = null;
+		// Managers not yet disposed; the shared connection is dropped with the last of them.
+		private static int _openManagers = 0;
 
 		public DatabaseManager()
 		{
-			// Every DatabaseManager shares the one connection of ConnectionManager.Current.
-			_databaseFactory = new DatabaseFactory(ConnectionManager.Current.getConnection(), null, true);
+			// Every DatabaseManager shares the one connection of ConnectionManager.Current, so its
+			// factory leaves it open.
+			_databaseFactory = new DatabaseFactory(ConnectionManager.Current.getConnection(), null, false);
+			_openManagers++;
 		}
 		/// <summary>
 		/// Implements IDisposable
@@ -24,9 +28,10 @@ namespace Torretia.DB_ActivityMonitor.Business
 		public void Dispose()
 		{
 			_databaseFactory.Dispose();
-			// This also closes the shared connection for every other user of
-			// ConnectionManager.Current.
-			ConnectionManager.Current.Dispose();
+			// The last manager closes the shared connection, so the next one connects with the
+			// settings read then; other managers keep using it until then.
+			if (--_openManagers == 0)
+				ConnectionManager.Current.Dispose();
 		}
 
 

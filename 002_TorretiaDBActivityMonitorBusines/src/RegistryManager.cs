@@ -40,6 +40,7 @@ namespace Torretia.DB_ActivityMonitor.Business
 		/// </summary>
 		public void Dispose()
 		{
+			_regkey.Close();
 			_self = null;
 		}		
 		/// <summary>
@@ -109,6 +110,8 @@ namespace Torretia.DB_ActivityMonitor.Business
 				{
 					regkey = baseKey.CreateSubKey(subkey);
 				}
+				// The caller goes on with the subkey alone, so the parent key is closed.
+				baseKey.Close();
 			}
 			catch ( Exception e )
 			{

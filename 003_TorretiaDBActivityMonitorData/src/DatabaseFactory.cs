@@ -94,6 +94,7 @@ namespace Torretia.DB_ActivityMonitor.Data
 
         // create data adapter
         dataAdapter = new SqlDataAdapter(sql, this._sqlCon);
+        dataAdapter.SelectCommand.Transaction = _sqlTrans;
         if (idDB >= 0)
           dataAdapter.SelectCommand.Parameters.AddWithValue("@dbid", idDB);
         // create data container

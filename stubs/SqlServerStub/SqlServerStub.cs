@@ -1,7 +1,8 @@
 // A stand-in for Microsoft SQL Server, which can't run here: a small server that speaks TDS 7.4
 // on localhost (no encryption) and answers, from its own state, the two queries the program runs:
 // the sessions of master.dbo.sysprocesses (one per open client connection, optionally filtered by
-// @dbid) and the databases of master.dbo.sysdatabases. Any other statement gets an error.
+// @dbid) and the databases of master.dbo.sysdatabases. Any other statement gets an error. Local
+// transactions are begun, committed and rolled back, and change nothing the queries show.
 // Usage: SqlServerStub.exe [--port N] [--login NAME:PASSWORD]... [--database NAME]...
 using System;
 using System.Collections.Generic;
@@ -28,6 +29,7 @@ namespace SqlServerStub
 		readonly List<string> databases = new List<string> { "master", "tempdb", "model", "msdb" };
 		readonly List<Session> sessions = new List<Session>();
 		short nextSpid = 51;
+		long transactions = 0;
 
 		public Server(int port, Dictionary<string, string> logins, IEnumerable<string> extraDatabases)
 		{
@@ -236,6 +238,19 @@ namespace SqlServerStub
 			if (type == 0x01)
 			{
 				Execute(w, session, Encoding.Unicode.GetString(msg, pos, msg.Length - pos), parameters);
+				return;
+			}
+			// Transaction begin (5), commit (7) or rollback (8): ENVCHANGE 8, 9 or 10, with the descriptor.
+			if (type == 0x0E)
+			{
+				ushort request = BitConverter.ToUInt16(msg, pos);
+				var change = new BinaryWriter(new MemoryStream());
+				change.Write(request == 5 ? new byte[] { 8, 8 } : new byte[] { (byte)(request + 2), 0, 8 });
+				change.Write(request == 5 ? Interlocked.Increment(ref transactions) : BitConverter.ToInt64(msg, 10));
+				if (request == 5)
+					change.Write((byte)0);
+				WriteToken(w, 0xE3, change);
+				WriteDone(w, 0, 0);
 				return;
 			}
 			// RPC: only sp_executesql (proc id 10) with @stmt, @params and the values.
