@@ -14,14 +14,14 @@ namespace Torretia.DB_ActivityMonitor.Business
 	public class RegistryManager : IDisposable
 	{
 		// Define the keys in the registry, where all data for use local runtime settings are stored
-		const string HKLMKey_Level01 = @"Software";
-		const string HKLMKey_Level02 = @"Sample Labs";
-		const string HKLMKey_Level03 = @"DB-ActivityMonitor";
+		const string HKCUKey_Level01 = @"Software";
+		const string HKCUKey_Level02 = @"Sample Labs";
+		const string HKCUKey_Level03 = @"DB-ActivityMonitor";
 		/// <summary>
 		/// An empty level is skipped when the key path is opened, so the path ends at the level
 		/// above it.
 		/// </summary>
-		const string HKLMKey_Level04 = @"";
+		const string HKCUKey_Level04 = @"";
 
 		private static RegistryManager _self = null;
 		/// <summary>
@@ -72,23 +72,23 @@ namespace Torretia.DB_ActivityMonitor.Business
 				// http://support.microsoft.com/default.aspx?scid=kb;en-us;322756&Product=rdo
 				// http://support.microsoft.com/default.aspx?scid=kb;en-us;256986 3.2.4.2	Use HKCU Instead of HKEY_LOCAL_MACHINE 
 				// if the application runs in a test mode and not really to be installed! 
-				_regkey = Registry.CurrentUser.OpenSubKey(HKLMKey_Level01, true);
+				_regkey = Registry.CurrentUser.OpenSubKey(HKCUKey_Level01, true);
 				// Note, if your Application is already installed in local mashine,that may be the reason
 				// if your not get the right (actual) data from your registry-database. 
 				// Look always into the right place to find the designated RegistryKey .
 
-				if (HKLMKey_Level02.Trim().Length > 0) 
+				if (HKCUKey_Level02.Trim().Length > 0) 
 				{
-					_regkey = GetOrCreateKey(_regkey, HKLMKey_Level02);
+					_regkey = GetOrCreateKey(_regkey, HKCUKey_Level02);
 				}
 
-				if ( HKLMKey_Level03.Trim().Length > 0 ) 
+				if ( HKCUKey_Level03.Trim().Length > 0 ) 
 				{
-					_regkey = GetOrCreateKey(_regkey, HKLMKey_Level03);
+					_regkey = GetOrCreateKey(_regkey, HKCUKey_Level03);
 				}
-				if ( HKLMKey_Level04.Trim().Length > 0 ) 
+				if ( HKCUKey_Level04.Trim().Length > 0 ) 
 				{
-					_regkey = GetOrCreateKey(_regkey, HKLMKey_Level04);
+					_regkey = GetOrCreateKey(_regkey, HKCUKey_Level04);
 				}
 				
 			}
