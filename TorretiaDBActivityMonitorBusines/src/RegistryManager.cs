@@ -122,8 +122,7 @@ namespace Torretia.DB_ActivityMonitor.Business
 
 		private String GetRegistryValue(RegistryKey regKey, String keyForValue, String defaultValue)
 		{
-			String regvalue = String.Empty;
-			regvalue = GetRegistryValue(regKey, keyForValue);
+			String regvalue = GetRegistryValue(regKey, keyForValue);
 			// A value that is missing is written with the default on the first read, so later
 			// reads find it stored.
 			if (regvalue == null) 
@@ -141,11 +140,9 @@ namespace Torretia.DB_ActivityMonitor.Business
 
 		private String GetRegistryValue(RegistryKey regKey, String keyForValue)
 		{
-			String regvalue = String.Empty;
 			// Reads through the shared static key, not through the regKey argument. A value that
 			// is not a string comes back as null.
-			regvalue = _regkey.GetValue(keyForValue) as string;
-			return regvalue;        
+			return _regkey.GetValue(keyForValue) as string;
 		}
 
 		private void SetRegistryValue(RegistryKey regKey, String keyForValue, String strValue)
@@ -161,11 +158,9 @@ namespace Torretia.DB_ActivityMonitor.Business
 
 		public String GetDatabaseServerName()
 		{
-			String databaseServerName = String.Empty;
-			databaseServerName = GetRegistryValue(_regkey, 
+			return GetRegistryValue(_regkey, 
 						                     "DatabaseServerName", 
 							                 "localhost");			
-			return databaseServerName;
 		}
 		public void SetDatabaseServerName(String databaseServerName)
 		{
@@ -215,11 +210,9 @@ namespace Torretia.DB_ActivityMonitor.Business
 
 		public String GetDatabaseLoginName()
 		{
-			String databaseLoginName = String.Empty;
 			// No default is given, so a missing login name comes back as null and is not written.
-			databaseLoginName = GetRegistryValue(_regkey, 
+			return GetRegistryValue(_regkey, 
 											     "DatabaseLoginName");			
-			return databaseLoginName;
 		}
 		public void SetDatabaseLoginName(String databaseLoginName)
 		{
@@ -241,10 +234,8 @@ namespace Torretia.DB_ActivityMonitor.Business
 
 		public String GetDatabaseLoginPassword()
 		{
-			String databaseLoginPassword = String.Empty;
-			databaseLoginPassword = GetRegistryValue(_regkey, 
+			return GetRegistryValue(_regkey, 
 													 "DatabaseLoginPassword");			
-			return databaseLoginPassword;
 		}
 		public void SetDatabaseLoginPassword(String databaseLoginPassword)
 		{
