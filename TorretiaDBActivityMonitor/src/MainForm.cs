@@ -55,7 +55,7 @@ namespace Torretia.DB_ActivityMonitor
 
 		private void MainForm_Load(object sender, System.EventArgs e)
 		{
-			this.Text = string.Format("{0}", Assembly.GetExecutingAssembly().GetName().Name.ToString());
+			this.Text = Assembly.GetExecutingAssembly().GetName().Name;
 			// Mono's DataGrid throws when it loses the focus (a click on the toolbar) while it
 			// has no data source, so it starts with an empty one.
 			dGridConnections.DataSource = new DataTable();

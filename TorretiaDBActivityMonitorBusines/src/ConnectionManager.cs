@@ -58,7 +58,7 @@ namespace Torretia.DB_ActivityMonitor.Business
 			// Names the connection after the entry assembly so the server can tell this tool's
 			// sessions apart; GetEntryAssembly returns null when there is no managed entry point,
 			// and this line then throws.
-			_connectionString += String.Format("APPLICATION NAME={0};", Assembly.GetEntryAssembly().GetName().Name.ToString());
+			_connectionString += String.Format("APPLICATION NAME={0};", Assembly.GetEntryAssembly().GetName().Name);
 			_connectionString += String.Format("Data Source={0};", RegistryManager.Current.GetDatabaseServerName());
 			_connectionString += "Initial Catalog=master;";			
 			// Either Windows authentication or the stored login name and password, never both.
