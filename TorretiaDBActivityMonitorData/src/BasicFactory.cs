@@ -54,7 +54,7 @@ namespace Torretia.DB_ActivityMonitor.Data
 		/// Doubles single quotes so the text can sit inside a quoted SQL literal, e.g. O'Brien
 		/// becomes O''Brien; input with no quote comes back unchanged.
 		/// </summary>
-		protected virtual string csc(string param) 
+		protected virtual string escapeQuotes(string param) 
 		{
 			if (param.IndexOf("'")<0) return param;
 			StringBuilder str = new StringBuilder(param);
