@@ -89,7 +89,7 @@ namespace Torretia.DB_ActivityMonitor.Data
         {
           sql += " where ";
           // The dbid goes in as a parameter, not as text in the statement.
-          sql += "    master.dbo.sysprocesses.dbid = "; sql += "@dbid";
+          sql += "    master.dbo.sysprocesses.dbid = @dbid";
         }
 
         // create data adapter
@@ -147,7 +147,7 @@ namespace Torretia.DB_ActivityMonitor.Data
     /// </summary>
     public DatabaseBean[] GetBeanArray(string sql, uint start, uint count)
     {
-      DatabaseBean[] _beanArray = null;
+      DatabaseBean[] beanArray = null;
       SqlDataReader  dataReader = null;
       SqlCommand  dataCommand   = null;
       try
@@ -170,7 +170,7 @@ namespace Torretia.DB_ActivityMonitor.Data
         // loop through each row of the data reader
         while ((dataReader.Read()) && (count > 0))
         {
-          // count cuurent record number
+          // count current record number
           cur++;
 
           // read only records which are above or equal to start
@@ -187,9 +187,9 @@ namespace Torretia.DB_ActivityMonitor.Data
         if (beanList.Count > 0) 
         {
           // convert the container collection into an array
-          _beanArray = new DatabaseBean[beanList.Count];
+          beanArray = new DatabaseBean[beanList.Count];
           // When no row matches, the result stays null and not an empty array; callers must check.
-          beanList.CopyTo(_beanArray, 0);
+          beanList.CopyTo(beanArray, 0);
         }
       }
       catch(Exception exc)
@@ -208,7 +208,7 @@ namespace Torretia.DB_ActivityMonitor.Data
         if (dataCommand != null)
           dataCommand.Dispose();
       }
-      return _beanArray;
+      return beanArray;
     }
   }
 }
