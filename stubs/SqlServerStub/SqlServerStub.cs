@@ -245,10 +245,17 @@ namespace SqlServerStub
 			{
 				ushort request = BitConverter.ToUInt16(msg, pos);
 				var change = new BinaryWriter(new MemoryStream());
-				change.Write(request == 5 ? new byte[] { 8, 8 } : new byte[] { (byte)(request + 2), 0, 8 });
-				change.Write(request == 5 ? Interlocked.Increment(ref transactions) : BitConverter.ToInt64(msg, 10));
 				if (request == 5)
+				{
+					change.Write(new byte[] { 8, 8 });
+					change.Write(Interlocked.Increment(ref transactions));
 					change.Write((byte)0);
+				}
+				else
+				{
+					change.Write(new byte[] { (byte)(request + 2), 0, 8 });
+					change.Write(BitConverter.ToInt64(msg, 10));
+				}
 				WriteToken(w, 0xE3, change);
 				WriteDone(w, 0, 0);
 				return;
